@@ -6,14 +6,14 @@ using UnityEngine;
 namespace PlayableScavenger
 {
     /// <summary>
-    /// The sit state moves on to the search state after 1.9 seconds multiplied by the attack speed
+    /// The sit state moves on to the search state after 1.9 seconds divided by the attack speed
     /// stat.
     /// </summary>
     internal class UtilitySit : EnterSit
     {
         public override void FixedUpdate()
         {
-            if (base.fixedAge >= 1.9f * this.attackSpeedStat)
+            if (base.fixedAge >= 1.9f / this.attackSpeedStat)
             {
                 base.outer.SetNextState(new Utility());
             }

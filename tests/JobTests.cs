@@ -154,8 +154,8 @@ public class JobTests : IDisposable
         {
             machine.FixedUpdate();
         }
-        // 1.9 s times the attack speed of 2, give or take the ticks that enter the states.
-        Assert.InRange(ticks * Time.fixedDeltaTime, 3.8f, 3.9f);
+        // 1.9 s divided by the attack speed of 2, give or take the ticks that enter the states.
+        Assert.InRange(ticks * Time.fixedDeltaTime, 0.95f, 1.05f);
         var search = (Utility)machine.state;
         Assert.Contains(search.dropPickup, new[] { MainPlugin.tier1, MainPlugin.tier2, MainPlugin.tier3 }[(int)tier]);
         Assert.Equal(count, search.itemsToGrant);
