@@ -34,21 +34,21 @@ namespace PlayableScavenger
                 MainPlugin.tier1.Add(Run.instance.availableTier1DropList[i]);
             }
 
-            for (int i2 = 0; i2 < Run.instance.availableTier2DropList.Count; i2++)
+            for (int i = 0; i < Run.instance.availableTier2DropList.Count; i++)
             {
-                MainPlugin.tier2.Add(Run.instance.availableTier2DropList[i2]);
+                MainPlugin.tier2.Add(Run.instance.availableTier2DropList[i]);
             }
 
-            for (int i3 = 0; i3 < Run.instance.availableTier3DropList.Count; i3++)
+            for (int i = 0; i < Run.instance.availableTier3DropList.Count; i++)
             {
-                MainPlugin.tier3.Add(Run.instance.availableTier3DropList[i3]);
+                MainPlugin.tier3.Add(Run.instance.availableTier3DropList[i]);
             }
 
             // A blacklisted name that does not resolve to an item gives a pickup index found in no
             // pool, so it removes nothing.
-            for (int i4 = 0; i4 < MainPlugin.itemBlacklist.Count; i4++)
+            for (int i = 0; i < MainPlugin.itemBlacklist.Count; i++)
             {
-                var itemPickUpToRemove = PickupCatalog.FindPickupIndex(ItemCatalog.FindItemIndex(MainPlugin.itemBlacklist[i4]));
+                var itemPickUpToRemove = PickupCatalog.FindPickupIndex(ItemCatalog.FindItemIndex(MainPlugin.itemBlacklist[i]));
 
                 if (MainPlugin.tier1.Contains(itemPickUpToRemove))
                 {
