@@ -34,18 +34,18 @@ namespace PlayableScavenger
             if (base.isAuthority)
             {
                 // The roll is 0 to 99, checked against the cumulative tier thresholds in order.
-                int num = Random.Range(0, 100);
-                if (num <= tier1Chance) //tier 1
+                int roll = Random.Range(0, 100);
+                if (roll <= tier1Chance) //tier 1
                 {
                     // An empty pool makes the index range invalid and this lookup throws.
                     dropPickup = MainPlugin.tier1.ElementAt(Random.Range(0, MainPlugin.tier1.Count));
                 }
-                else if (num <= tier2Chance) // tier 2
+                else if (roll <= tier2Chance) // tier 2
                 {
                     dropPickup = MainPlugin.tier2.ElementAt(Random.Range(0, MainPlugin.tier2.Count));
 
                 }
-                else if (num <= tier3Chance) // tier3
+                else if (roll <= tier3Chance) // tier3
                 {
                     dropPickup = MainPlugin.tier3.ElementAt(Random.Range(0, MainPlugin.tier3.Count));
                 }
