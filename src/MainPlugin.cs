@@ -83,7 +83,7 @@ namespace PlayableScavenger
         private void Awake()
         {
             // The blacklist file sits beside the plugin's config file.
-            var blacklistFile = Path.Combine(Path.GetDirectoryName(Config.ConfigFilePath), $"PlayableScavenger-ItemBlacklist.json");
+            var blacklistFile = Path.Combine(Path.GetDirectoryName(Config.ConfigFilePath), "PlayableScavenger-ItemBlacklist.json");
             var jsonContents = "";
             bool fileProblem = false;
             bool fileThere = true;
@@ -344,7 +344,7 @@ namespace PlayableScavenger
                 rendererInfoArray[index].defaultMaterial = material;
             }
 
-            string desc = "<style=cSub>\r\n\r\n< ! > " + System.Environment.NewLine + "<style=cSub>\r\n\r\n< ! > " + "" + System.Environment.NewLine + "<style=cSub>\r\n\r\n< ! > " + System.Environment.NewLine + "<style=cSub>\r\n\r\n< ! > ";
+            string desc = "<style=cSub>\r\n\r\n< ! > " + System.Environment.NewLine + "<style=cSub>\r\n\r\n< ! > " + System.Environment.NewLine + "<style=cSub>\r\n\r\n< ! > " + System.Environment.NewLine + "<style=cSub>\r\n\r\n< ! > ";
 
             string outro = "..and so he left, seeking more loot.";
             string outroFail = "..and so he vanished, his valuable items forever lost.";
