@@ -126,10 +126,10 @@ namespace PlayableScavenger
 
             // Expects an object with an "itemCodeNames" array whose entries each carry a
             // "codeName" string.
-            var jSONNode = SimpleJSON.JSONNode.Parse(jsonContents);
+            var blacklistNode = SimpleJSON.JSONNode.Parse(jsonContents);
 
 
-            var itemsArray = jSONNode["itemCodeNames"].AsArray;
+            var itemsArray = blacklistNode["itemCodeNames"].AsArray;
             foreach (var item in itemsArray)
             {
                 var itemCodeNameNode = (SimpleJSON.JSONNode)item;
